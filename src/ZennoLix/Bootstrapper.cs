@@ -1,0 +1,9 @@
+namespace ZennoLix
+{
+    public class Bootstrapper : Nancy.DefaultNancyBootstrapper
+    {
+        public Bootstrapper()
+        {
+        }
+    }
+}
