@@ -32,7 +32,7 @@ namespace ZennoLix
                                 {
                                     cGalvefenAction LA = new cGalvefenAction();
                                     actionList row = LA.getActionListRow(ID);
-                                    if ((actionListRow != null && actionListRow.ID > 0))
+                                    if ((row != null && row.ID > 0))
                                     {
                                         List<parameterList> actionParameters = LA.getActionParametersRows().Where(p => p != null && p.actionID.Equals(actionListRow.ID)).ToList();
                                         List<MultiDbAuthentication> actionAuthenticationRows = LA.getMultiDbAuthenticationRows().Where(m => m != null && m.actionID.Equals(actionListRow.ID)).ToList();

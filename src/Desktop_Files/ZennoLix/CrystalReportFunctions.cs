@@ -659,7 +659,7 @@ namespace ZennoLix
 
                 exportOptions = crReport.ExportOptions;
                 diskFileDestinationOptions = new DiskFileDestinationOptions();
-                diskFileDestinationOptions.DiskFileName = ActiveActionList[iRecordNumber].SaveOptions.DestinationDirectory + "\\" + ActiveActionList[iRecordNumber].SaveOptions.FileName;
+                diskFileDestinationOptions.DiskFileName = Path.Combine(ActiveActionList[iRecordNumber].SaveOptions.DestinationDirectory, ActiveActionList[iRecordNumber].SaveOptions.FileName);
                 string fileExtension;
                 fileExtension = Path.GetExtension(ActiveActionList[iRecordNumber].FileName);
                 if (!Directory.Exists(ActiveActionList[iRecordNumber].SaveOptions.DestinationDirectory))
