@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Nancy.Responses;
+using Newtonsoft.Json.Linq;
 
 namespace Nancy
 {
@@ -87,48 +88,76 @@ namespace Nancy
 
     internal class Request
     {
+        private readonly string query;
+        private readonly string contentType;
+        private readonly string body;
+        private Dictionary<string, JToken> values;
+
         public Request(string query, string contentType, string body)
         {
-            ContentType = contentType ?? "";
-            Body = body;
-            Query = ParseUrlEncoded(query.TrimStart('?'));
-            Form = ContentType.StartsWith("application/x-www-form-urlencoded") ? ParseUrlEncoded(body) : new NameValueCollection();
+            this.query = query;
+            this.contentType = contentType ?? "";
+            this.body = body;
         }
 
-        public NameValueCollection Query { get; private set; }
-
-        public NameValueCollection Form { get; private set; }
-
-        public string ContentType { get; private set; }
-
-        public string Body { get; private set; }
-
-        private static NameValueCollection ParseUrlEncoded(string text)
+        /// <summary>
+        /// The query string's values, overridden by the form's or the JSON body's, by case-insensitive name;
+        /// collected on first use, once for all the Bind() calls of the request.
+        /// </summary>
+        public Dictionary<string, JToken> Values
         {
-            NameValueCollection values = new NameValueCollection();
+            get
+            {
+                if (values == null)
+                {
+                    values = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
+                    AddUrlEncoded(query.TrimStart('?'));
+                    if (contentType.StartsWith("application/x-www-form-urlencoded"))
+                    {
+                        AddUrlEncoded(body);
+                    }
+                    else if (contentType.StartsWith("application/json") && body.Trim().StartsWith("{"))
+                    {
+                        foreach (JProperty property in JObject.Parse(body).Properties())
+                        {
+                            values[property.Name] = property.Value;
+                        }
+                    }
+                }
+                return values;
+            }
+        }
+
+        private void AddUrlEncoded(string text)
+        {
+            NameValueCollection pairs = new NameValueCollection();
             foreach (string pair in text.Split('&').Where(p => p.Length > 0))
             {
                 int equals = pair.IndexOf('=');
                 string name = equals < 0 ? pair : pair.Substring(0, equals);
                 string value = equals < 0 ? "" : pair.Substring(equals + 1);
-                values.Add(Uri.UnescapeDataString(name.Replace('+', ' ')), Uri.UnescapeDataString(value.Replace('+', ' ')));
+                pairs.Add(Uri.UnescapeDataString(name.Replace('+', ' ')), Uri.UnescapeDataString(value.Replace('+', ' ')));
             }
-            return values;
+            foreach (string name in pairs.AllKeys)
+            {
+                values[name] = pairs[name];
+            }
         }
     }
 
     public class DefaultNancyBootstrapper
     {
-        private List<Type> moduleTypes;
+        private readonly List<Type> moduleTypes;
+
+        public DefaultNancyBootstrapper()
+        {
+            moduleTypes = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
+                .Where(t => typeof(NancyModule).IsAssignableFrom(t) && t != typeof(NancyModule) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
+                .ToList();
+        }
 
         internal Response Handle(string method, string path, Request request)
         {
-            if (moduleTypes == null)
-            {
-                moduleTypes = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
-                    .Where(t => typeof(NancyModule).IsAssignableFrom(t) && t != typeof(NancyModule) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
-                    .ToList();
-            }
             foreach (Type moduleType in moduleTypes)
             {
                 NancyModule module = (NancyModule)Activator.CreateInstance(moduleType);
