@@ -1,7 +1,8 @@
 // Stand-in for SAP Crystal Reports' CrystalDecisions.CrystalReports.Engine, a Windows report
 // engine that no registry here serves. A loaded report has one table, no subreports and no rows
 // (no database stands behind it); Export and PrintToPrinter write a plain-text rendering of the
-// report file, its parameters and the export format.
+// report file, its parameters and the export format. A report file line "Parameter <name>: <kind>"
+// declares a parameter of that ParameterValueKind; any other parameter is a string parameter.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -53,6 +54,15 @@ namespace CrystalDecisions.CrystalReports.Engine
             }
             fileName = filename;
             Database.Tables.Add(new Table());
+            foreach (string line in File.ReadAllLines(filename))
+            {
+                string[] declaration = line.Split(new[] { ": " }, 2, StringSplitOptions.None);
+                ParameterValueKind kind;
+                if (declaration.Length == 2 && declaration[0].StartsWith("Parameter ") && Enum.TryParse(declaration[1], out kind))
+                {
+                    DataDefinition.ParameterFields.Add(new ParameterFieldDefinition(declaration[0].Substring("Parameter ".Length), kind));
+                }
+            }
         }
 
         public void Export()
@@ -150,7 +160,7 @@ namespace CrystalDecisions.CrystalReports.Engine
                 ParameterFieldDefinition field = Find(f => f.Name == fieldName);
                 if (field == null)
                 {
-                    field = new ParameterFieldDefinition(fieldName);
+                    field = new ParameterFieldDefinition(fieldName, ParameterValueKind.StringParameter);
                     Add(field);
                 }
                 return field;
@@ -160,10 +170,10 @@ namespace CrystalDecisions.CrystalReports.Engine
 
     public class ParameterFieldDefinition
     {
-        public ParameterFieldDefinition(string name)
+        public ParameterFieldDefinition(string name, ParameterValueKind kind)
         {
             Name = name;
-            ParameterValueKind = ParameterValueKind.StringParameter;
+            ParameterValueKind = kind;
             CurrentValues = new ParameterValues();
         }
 

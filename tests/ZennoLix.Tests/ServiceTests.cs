@@ -263,13 +263,20 @@ namespace ZennoLix.Tests
         [Fact]
         public void ParameterValuesAreListsRangesOrListsOfRanges()
         {
-            WriteActions(Action(9, Save("forms.pdf")), Parameter(1, 9, "Customer", "Acme,Globex"), Parameter(2, 9, "Period", "A:C"), Parameter(3, 9, "Codes", "A:C,X:Z"));
+            File.WriteAllText(reportFile, "Parameter Start: DateTimeParameter\nParameter Visits: DateTimeParameter\nParameter Month: DateParameter\n");
+            WriteActions(Action(9, Save("forms.pdf")), Parameter(1, 9, "Customer", "Acme,Globex"), Parameter(2, 9, "Period", "A:C"), Parameter(3, 9, "Codes", "A:C,X:Z"),
+                Parameter(4, 9, "Start", "2026-01-15 10:30"), Parameter(5, 9, "Visits", "2026-01-15 10:30,2026-01-16 11:00"), Parameter(6, 9, "Month", "2026-01-01:2026-01-31"));
 
-            Assert.True((bool)Run("9")["Success"]);
+            JObject result = Run("9");
+
+            Assert.True((bool)result["Success"], (string)result["ErrorMessage"]);
             string report = Saved("forms.pdf");
             Assert.Contains("Parameter Customer: Acme, Globex" + Environment.NewLine, report);
             Assert.Contains("Parameter Period: A to C" + Environment.NewLine, report);
             Assert.Contains("Parameter Codes: A to C, X to Z" + Environment.NewLine, report);
+            Assert.Contains("Parameter Start: 01/15/2026 10:30:00" + Environment.NewLine, report);
+            Assert.Contains("Parameter Visits: 01/15/2026 10:30:00, 01/16/2026 11:00:00" + Environment.NewLine, report);
+            Assert.Contains("Parameter Month: 01/01/2026 00:00:00 to 01/31/2026 00:00:00" + Environment.NewLine, report);
         }
 
         [Fact]

@@ -138,7 +138,7 @@ namespace ZennoLix
                             tblDBTable = (Table)tblDBTableFor;
                             for (int j = 0; j <= ActiveMultiDBAuthList.GetUpperBound(0); j++)
                             {
-                                if (ActiveMultiDBAuthList[j] != null && tblDBTable.LogOnInfo.ConnectionInfo.DatabaseName == ActiveMultiDBAuthList[j].DatabaseName)
+                                if (ActiveMultiDBAuthList[j] != null && ActiveMultiDBAuthList[j].actionID == ActiveActionList[iRecordNumber].ID && tblDBTable.LogOnInfo.ConnectionInfo.DatabaseName == ActiveMultiDBAuthList[j].DatabaseName)
                                 {
                                     tblDBTable.LogOnInfo.ConnectionInfo.UserID = ActiveMultiDBAuthList[j].DatabaseUser;
                                     tblDBTable.LogOnInfo.ConnectionInfo.Password = ActiveMultiDBAuthList[j].DatabasePass;
@@ -170,7 +170,7 @@ namespace ZennoLix
                             paramVals = crParameterFieldDefinition.CurrentValues;
                             paramVals.Clear();
 
-                            if (ActiveParameterList[i].Value.IndexOf(":") == -1)
+                            if (ActiveParameterList[i].Value.IndexOf(":") == -1 | ((crParameterFieldDefinition.ParameterValueKind == ParameterValueKind.DateTimeParameter | crParameterFieldDefinition.ParameterValueKind == ParameterValueKind.DateParameter | crParameterFieldDefinition.ParameterValueKind == ParameterValueKind.TimeParameter) && Array.TrueForAll(ActiveParameterList[i].Value.Split(','), value => DateTime.TryParse(value, out _))))
                             {
                                 for(int j=0; j <= ActiveParameterList[i].Value.Split(',').GetUpperBound(0); j++)
                                 {
