@@ -30,7 +30,7 @@ namespace ZennoLix
                                 Response R = new Response();
                                 foreach (int ID in ids)
                                 {
-                                    cGalvefenAction LA = new cGalvefenAction();
+                                    cReportAction LA = new cReportAction();
                                     actionList row = LA.getActionListRow(ID);
                                     if ((row != null && row.ID > 0))
                                     {
@@ -48,7 +48,7 @@ namespace ZennoLix
                 }
                 else
                 {
-                    cGalvefenAction LA = new cGalvefenAction();
+                    cReportAction LA = new cReportAction();
                     actionList row = LA.getActionListRow(actionListRow.ID);
                     if (row.controlFileName == "salesReport.rpt")
                     {

@@ -12,7 +12,7 @@ namespace Selroro.Common
     /// <summary>
     /// The actions of actions.xml in the application's folder, and running one of them.
     /// </summary>
-    public class cGalvefenAction
+    public class cReportAction
     {
         private delegate bool reportOutput(ReportDocument crReport, actionList[] ActiveActionList, int iRecordNumber, ref string errorMessage);
 
@@ -20,7 +20,7 @@ namespace Selroro.Common
         private parameterList[] parameterListRows;
         private MultiDbAuthentication[] multiDbAuthenticationRows;
 
-        public cGalvefenAction()
+        public cReportAction()
         {
             XElement actions = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "actions.xml"));
             actionListRows = readRows<actionList>(actions);
