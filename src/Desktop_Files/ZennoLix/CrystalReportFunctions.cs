@@ -98,7 +98,7 @@ namespace ZennoLix
 
                     foreach (Table tblDBTableFor in crReport.Database.Tables)
                     {
-                        tblDBTable = (Table)tblDBTableFor;
+                        tblDBTable = tblDBTableFor;
                         if (!String.IsNullOrEmpty(tblDBTable.LogOnInfo.ConnectionInfo.UserID) | !String.IsNullOrEmpty(tblDBTable.LogOnInfo.ConnectionInfo.Password))
                         {
                             tliLogon = tblDBTable.LogOnInfo;
@@ -119,7 +119,7 @@ namespace ZennoLix
 
                     foreach (Table tblDBTableFor in crReport.Database.Tables)
                     {
-                        tblDBTable = (Table)tblDBTableFor;
+                        tblDBTable = tblDBTableFor;
                         for (int i = 0; i <= ActiveMultiDBAuthList.GetUpperBound(0); i++)
                         {
                             if (ActiveMultiDBAuthList[i] != null && ActiveMultiDBAuthList[i].actionID == ActiveActionList[iRecordNumber].ID && tblDBTable.LogOnInfo.ConnectionInfo.DatabaseName == ActiveMultiDBAuthList[i].DatabaseName)
@@ -135,7 +135,7 @@ namespace ZennoLix
                     {
                         foreach (Table tblDBTableFor in crReport.Subreports[i].Database.Tables)
                         {
-                            tblDBTable = (Table)tblDBTableFor;
+                            tblDBTable = tblDBTableFor;
                             for (int j = 0; j <= ActiveMultiDBAuthList.GetUpperBound(0); j++)
                             {
                                 if (ActiveMultiDBAuthList[j] != null && ActiveMultiDBAuthList[j].actionID == ActiveActionList[iRecordNumber].ID && tblDBTable.LogOnInfo.ConnectionInfo.DatabaseName == ActiveMultiDBAuthList[j].DatabaseName)
@@ -572,7 +572,7 @@ namespace ZennoLix
 
                     MailMessage msg = new MailMessage();
                     msg.IsBodyHtml = true;
-                    msg.Body = ActiveActionList[iRecordNumber].EmailOptions.Body.ToString().Replace(System.Environment.NewLine, "<br>");
+                    msg.Body = ActiveActionList[iRecordNumber].EmailOptions.Body.Replace(System.Environment.NewLine, "<br>");
                     if (ActiveActionList[iRecordNumber].EmailOptions.AttachmentFormat != "Inline HTML 3.2 (Pro Version Only)" && ActiveActionList[iRecordNumber].EmailOptions.AttachmentFormat != "Inline HTML 4.0 (Pro Version Only)")
                     {
                         Attachment att = new Attachment(diskFileDestinationOptions.DiskFileName);
