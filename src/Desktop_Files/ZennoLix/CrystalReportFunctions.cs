@@ -566,7 +566,7 @@ namespace ZennoLix
 
                         diskFileDestinationOptions.DiskFileName = tmpFile + tmpFileNoExtension + ".pdf";
 
-                        iTextSharp.text.pdf.PdfEncryptor.Encrypt(reader, new FileStream(diskFileDestinationOptions.DiskFileName, FileMode.Create), true, encryptionPassword, encryptionPassword, 512);
+                        iTextSharp.text.pdf.PdfEncryptor.Encrypt(reader, new FileStream(diskFileDestinationOptions.DiskFileName, FileMode.Create), true, encryptionPassword, encryptionPassword, iTextSharp.text.pdf.PdfWriter.AllowScreenReaders);
 
                     }
 
@@ -889,7 +889,7 @@ namespace ZennoLix
 
                         diskFileDestinationOptions.DiskFileName = ActiveActionList[iRecordNumber].SaveOptions.DestinationDirectory + "\\" + ActiveActionList[iRecordNumber].SaveOptions.FileName;
 
-                        iTextSharp.text.pdf.PdfEncryptor.Encrypt(reader, new FileStream(diskFileDestinationOptions.DiskFileName, FileMode.Create), true, encryptionPassword, encryptionPassword, 512);
+                        iTextSharp.text.pdf.PdfEncryptor.Encrypt(reader, new FileStream(diskFileDestinationOptions.DiskFileName, FileMode.Create), true, encryptionPassword, encryptionPassword, iTextSharp.text.pdf.PdfWriter.AllowScreenReaders);
 
                     }
                 }
