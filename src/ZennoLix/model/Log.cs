@@ -38,26 +38,26 @@ namespace ZennoLix
 												 logDestination.Split(new string[] { "=" }, StringSplitOptions.None)[1]);
 					el.Source = logDestination.Split(new string[] { "=" }, StringSplitOptions.None)[1];
 					el.Log = logDestination.Split(new string[] { "=" }, StringSplitOptions.None)[1];
-					EventLogEntryType selecetdLogType;
+					EventLogEntryType selectedLogType;
 					switch (logType)
 					{
 						case "Error":
-							selecetdLogType = EventLogEntryType.Error;
+							selectedLogType = EventLogEntryType.Error;
 							break;
 						case "Info":
-							selecetdLogType = EventLogEntryType.Information;
+							selectedLogType = EventLogEntryType.Information;
 							break;
 						case "Warn":
-							selecetdLogType = EventLogEntryType.Warning;
+							selectedLogType = EventLogEntryType.Warning;
 							break;
 						default:
-							selecetdLogType = EventLogEntryType.Information;
+							selectedLogType = EventLogEntryType.Information;
 							break;
 					}
 					var logMessage = string.Join("\r\n", lines);
 					if (logMessage.Length > 31839)
 						logMessage = logMessage.Substring(0, 31839);
-					el.WriteEntry(logMessage, selecetdLogType);
+					el.WriteEntry(logMessage, selectedLogType);
 					el.Dispose();
 					break;
 				default:
